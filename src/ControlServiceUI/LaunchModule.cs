@@ -10,10 +10,14 @@ namespace ControlServiceUI
     {
 
         /// <summary>
-        /// Runs the executable from its own folder with "-startup" and no console window.
+        /// Runs the executable from its own folder with "-startup" and no console window; null
+        /// when no installed version is given.
         /// </summary>
         public static Process StartProcess(string processName, SoftwareInfo info)
         {
+            if (info == null)
+                return null;
+
             Process process = new()
             {
                 StartInfo = new ProcessStartInfo
@@ -103,8 +107,8 @@ namespace ControlServiceUI
 
         /// <summary>
         /// With no error, a running process is stopped and null returned, and with no process the
-        /// latest version is started. With an error, the previous version is started, and process
-        /// must be non-null.
+        /// latest version is started (null when none is installed). With an error, the previous
+        /// version is started, and process must be non-null.
         /// </summary>
         public static Process StartStop(Process process, string processName, bool error)
         {
@@ -125,10 +129,13 @@ namespace ControlServiceUI
 
         public static async Task<Process> Restart(Process process, string processName)
         {
-            // Looked up before stopping, so the same version is started again.
+            // Looked up before stopping, so the same version is started again; when it isn't
+            // installed, the process is left running.
             SoftwareInfo currentVersion = GetCurrentVersion(process, processName);
             if (process == null)
                 return null;
+            if (currentVersion == null)
+                return process;
 
             StopProcess(process);
             return StartProcess(processName, currentVersion);
@@ -142,13 +149,13 @@ namespace ControlServiceUI
             string processPath = Path.Combine(LCSvers, processName);
             List<SoftwareInfo> vList = new();
 
-            if (!System.IO.Directory.Exists(LCSvers))
-            {
-                System.IO.Directory.CreateDirectory(LCSvers);
-            }
-
             try
             {
+                if (!System.IO.Directory.Exists(LCSvers))
+                {
+                    System.IO.Directory.CreateDirectory(LCSvers);
+                }
+
                 string[] dirList = Directory.GetDirectories(processPath);
 
                 foreach (string d in dirList)
@@ -161,8 +168,8 @@ namespace ControlServiceUI
             }
             catch
             {
-                // Any failure, such as a missing folder, a subfolder without an .exe, or an
-                // unreadable version, empties the whole list.
+                // Any failure, such as an install folder that can't be created, a missing folder, a
+                // subfolder without an .exe, or an unreadable version, empties the whole list.
                 return new List<SoftwareInfo>();
             }
 

@@ -85,6 +85,7 @@ namespace ControlServiceUI.Tests
 
             Assert.Null(LaunchModule.StartStop(process, Name, false));
             Assert.True(process.HasExited);
+            Assert.Null(Track(LaunchModule.StartStop(null, "Missing", false)));
         }
 
         [Fact]
@@ -108,6 +109,8 @@ namespace ControlServiceUI.Tests
             Assert.False(process.HasExited);
             Assert.Equal(new Version(1, 2, 0, 0), LaunchModule.GetProcessVersion(process));
             Assert.Null(await LaunchModule.Restart(null, Name));
+            Assert.Same(process, await LaunchModule.Restart(process, "Missing"));
+            Assert.False(process.HasExited);
         }
 
         [Fact]
