@@ -72,13 +72,13 @@ namespace ControlServiceUI
             return GetInstalledVersions(processName).Where(i => i.Version == currentVersion).FirstOrDefault();
         }
 
-        private static SoftwareInfo GetPreviousVersion(List<SoftwareInfo> list, Version latestLaucnhed)
+        private static SoftwareInfo GetPreviousVersion(List<SoftwareInfo> list, Version latestLaunched)
         {
             // Example: installed 1.0, 1.2 and 2.0 with 2.0 launched gives 1.2. With nothing lower,
             // the last entry in folder order is returned.
             foreach (var item in list.OrderByDescending(i => i.Version))
             {
-                if (item.Version < latestLaucnhed)
+                if (item.Version < latestLaunched)
                     return item;
             }
 
@@ -87,12 +87,12 @@ namespace ControlServiceUI
 
         public static Process StartVersion(Version version, string processName)
         {
-            var requestedVerion = GetInstalledVersions(processName).Where(i => i.Version == version).FirstOrDefault();
+            var requestedVersion = GetInstalledVersions(processName).Where(i => i.Version == version).FirstOrDefault();
 
-            if (requestedVerion == null)
+            if (requestedVersion == null)
                 return null;
 
-            return StartProcess(processName, requestedVerion);
+            return StartProcess(processName, requestedVersion);
         }
 
         public static Process StopProcess(Process process)
