@@ -145,15 +145,15 @@ namespace ControlServiceUI
         {
             // Each version is a subfolder of <install path>\<processName>. The first .exe in that
             // subfolder supplies the path and version.
-            var LCSvers = SettingsService.GetSettings().LCSInstallationPath;
-            string processPath = Path.Combine(LCSvers, processName);
-            List<SoftwareInfo> vList = new();
+            var installationPath = SettingsService.GetSettings().LCSInstallationPath;
+            string processPath = Path.Combine(installationPath, processName);
+            List<SoftwareInfo> versions = new();
 
             try
             {
-                if (!System.IO.Directory.Exists(LCSvers))
+                if (!System.IO.Directory.Exists(installationPath))
                 {
-                    System.IO.Directory.CreateDirectory(LCSvers);
+                    System.IO.Directory.CreateDirectory(installationPath);
                 }
 
                 string[] dirList = Directory.GetDirectories(processPath);
@@ -162,7 +162,7 @@ namespace ControlServiceUI
                 {
                     string path = Directory.GetFiles(d).Where(f => Path.GetExtension(f).Equals(".exe", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                     Version version = new Version(FileVersionInfo.GetVersionInfo(path).FileVersion);
-                    vList.Add(new SoftwareInfo { Version = version, Path = path });
+                    versions.Add(new SoftwareInfo { Version = version, Path = path });
                 }
 
             }
@@ -174,7 +174,7 @@ namespace ControlServiceUI
             }
 
 
-            return vList;
+            return versions;
         }
     }
 
