@@ -46,7 +46,7 @@ namespace Ui.Settings
                 Directory.CreateDirectory(Path.GetDirectoryName(_fileName));
                 string json = JsonConvert.SerializeObject(settings, Formatting.Indented);
 
-                using (StreamWriter outputFile = new StreamWriter(Path.Combine(_fileName)))
+                using (StreamWriter outputFile = new StreamWriter(_fileName))
                 {
                     outputFile.WriteLine(json);
                 }
@@ -60,7 +60,7 @@ namespace Ui.Settings
 
                 // Rewrites after reading, so properties missing from the file are added with their
                 // default values.
-                using (StreamWriter outputFile = new StreamWriter(Path.Combine(_fileName)))
+                using (StreamWriter outputFile = new StreamWriter(_fileName))
                 {
                     outputFile.WriteLine(JsonConvert.SerializeObject(settings, Formatting.Indented));
                 }
