@@ -100,9 +100,7 @@ namespace ControlServiceUI
             process.Kill();
             process.WaitForExit();
 
-            process = null;
-
-            return process;
+            return null;
         }
 
         /// <summary>
@@ -151,9 +149,9 @@ namespace ControlServiceUI
 
             try
             {
-                if (!System.IO.Directory.Exists(installationPath))
+                if (!Directory.Exists(installationPath))
                 {
-                    System.IO.Directory.CreateDirectory(installationPath);
+                    Directory.CreateDirectory(installationPath);
                 }
 
                 string[] dirList = Directory.GetDirectories(processPath);
